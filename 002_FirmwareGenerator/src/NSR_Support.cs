@@ -12,8 +12,6 @@ using System.Diagnostics;
 using System.Reflection;
 using System.DirectoryServices.AccountManagement;
 
-using Velrara.EngineeringTools.SupportSources;
-
 namespace FirmwareGenerator
 {
     /// <summary>
