@@ -194,7 +194,7 @@ namespace HDFAT
         /// <summary>
         /// Keep this list and the /i lines in PrintHelp in step.
         /// </summary>
-        bool IsRecognizedInterface(string interfaceId)
+        internal static bool IsRecognizedInterface(string interfaceId)
         {
             bool isRecognized = false;
 

@@ -1539,7 +1539,7 @@ namespace HDFAT
                 {
                     // Only the chosen file's blocks are taken, appended in their order after the
                     // existing ones; its other fields are not merged.
-                    FirmwareGenerator.FileData firstFile = this.m_fileGenerator.CreateFDFromFile(fileName,false) ;
+                    FirmwareGenerator.NSR_Support.FirmwareDetails firstFile = this.m_fileGenerator.CreateFDFromFile(fileName,false) ;
                     for (int I = 0; I < firstFile.Blocks.Count; ++I)
                     {
                         // The file is marked dirty only when it contributed at least one block.
