@@ -381,8 +381,8 @@ namespace HDFAT
                         this.m_attachments = new FirmwareGenerator.StringList();
 
                         // I need the filename for attaching and generating later
-                        int slashIndex = fileName.LastIndexOf("\\") + 1;
-                        // The folder keeps its trailing backslash, because the title joins folder
+                        int slashIndex = fileName.LastIndexOf(Path.DirectorySeparatorChar) + 1;
+                        // The folder keeps its trailing separator, because the title joins folder
                         // and name directly. For example, "C:\fw\seed.dat" gives "C:\fw\" and
                         // "seed.dat".
                         this.m_globalFirmwareDir = fileName.Substring(0, slashIndex);
@@ -517,8 +517,8 @@ namespace HDFAT
             {
                 // Save path for later
                 string filename = MyDialog.FileName;
-                // Unlike the open path, the saved folder has no trailing backslash.
-                regKey.SetString("SaveFileLocation", filename.Substring(0, filename.LastIndexOf("\\")));
+                // Unlike the open path, the saved folder has no trailing separator.
+                regKey.SetString("SaveFileLocation", filename.Substring(0, filename.LastIndexOf(Path.DirectorySeparatorChar)));
 
                 // Get Save File Extension
                 string Ext = "";
@@ -903,7 +903,7 @@ namespace HDFAT
             {
                 // Save path for next time
                 string filename = Reader.FileName;
-                filename = filename.Substring(0, filename.LastIndexOf("\\"));
+                filename = filename.Substring(0, filename.LastIndexOf(Path.DirectorySeparatorChar));
                 regKey.SetString("OpenConfigFileLocation", filename);
 
                 // Read in config file
@@ -1281,11 +1281,11 @@ namespace HDFAT
         private void AttachAsBinaryFile_Core(string srcFileName, string regKeyName)
         {
             // For example, "C:\snd\Beep.Low.wav" gives filepath "C:\SND" and filename "BEEP", cut
-            // at the first dot, and the block FileName is "BEEP.LOW.WAV". Without a backslash, the
-            // whole upper-cased name serves as both filename and FileName.
+            // at the first dot, and the block FileName is "BEEP.LOW.WAV". Without a folder separator,
+            // the whole upper-cased name serves as both filename and FileName.
             string lastFileName = srcFileName.ToUpper();
 
-            int slashIndex = lastFileName.LastIndexOf("\\");
+            int slashIndex = lastFileName.LastIndexOf(Path.DirectorySeparatorChar);
             string filepath = slashIndex < 0 ? null : lastFileName.Substring(0, slashIndex);
             string filename = filepath == null ? lastFileName : lastFileName.Remove(0, filepath.Length + 1);
 
@@ -1314,7 +1314,7 @@ namespace HDFAT
                 // Binary blocks are compressed and carry hardware ID "0". The extensionless name
                 // goes where the config paths pass the reference block's software version.
                 FirmwareGenerator.NSR resultantBinaryNSR = this.m_fileGenerator.CreateNSR(
-                                                        lastFileName,
+                                                        srcFileName,
                                                         DO_COMPRESSION,
                                                         referenceBlock.SoftwareIdAsString(),
                                                         MainForm.HARDWARE_ID_OF_ZERO,

@@ -166,11 +166,11 @@ namespace FirmwareGenerator
             }
            
             execute_path = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-            if (!execute_path.EndsWith(@"\"))
+            if (!execute_path.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 // The trailing separator is kept for locating gzip.exe and gz2fw.exe next to the
                 // assembly.
-                execute_path += @"\";
+                execute_path += Path.DirectorySeparatorChar;
             }
            
             recordFileSizes = false;
@@ -2190,6 +2190,8 @@ namespace FirmwareGenerator
             if (datContents != null) {
                 FileStream fs = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
                 using (StreamWriter file = new StreamWriter(fs, Encoding.Default)) {
+                    // Each record ends in CR LF, as its length byte counts.
+                    file.NewLine = "\r\n";
                     if (fs != null) {
                         int size = datContents.Count;
                         foreach (string s in datContents) {
