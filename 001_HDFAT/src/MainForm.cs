@@ -215,8 +215,10 @@ namespace HDFAT
         {
             this.SetGlobalFirmware(parameters.inputFilename, true);
 
-            // The Software ID read from the file is replaced by the one given on the command line.
+            // The Software ID read from the file, and the SWID that the header is written with, are
+            // replaced by the one given on the command line.
             this.m_globalFirmware.SoftwareID = parameters.softwareId;
+            this.m_globalFirmware.SWID = parameters.softwareId;
 
             {
                 string fileName = null;

@@ -1028,7 +1028,20 @@ namespace FirmwareGenerator
                 {
                     compress = Boolean.Parse(Compress);
                 }
-                returnValue = BIN_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                // Intel HEX and .dfw images are picked by name as the text blocks are; any other
+                // file is raw binary.
+                if (extension.Contains(".HEX"))
+                {
+                    returnValue = HEX_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                }
+                else if (extension.Contains(".DFW"))
+                {
+                    returnValue = DFW_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                }
+                else
+                {
+                    returnValue = BIN_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                }
 		    }
 
             // The IDs and the block type are hex text, so "0D" becomes 13 and "06" becomes 6.

@@ -169,8 +169,8 @@ namespace FirmwareGenerator
         }
 
         /// <summary>
-        /// Appends to the target file rather than replacing it. The buffer is read with the Default
-        /// encoding and written as UTF-8 without a BOM.
+        /// Replaces the target file. The buffer is read with the Default encoding and written as
+        /// UTF-8 without a BOM.
         /// </summary>
         public void WriteToFile(string filename)
         {
@@ -179,14 +179,14 @@ namespace FirmwareGenerator
             filestream.Seek(0, System.IO.SeekOrigin.Begin);
             UTF8Encoding noBOM = new UTF8Encoding(false);
             StreamReader reader = new StreamReader(filestream, System.Text.Encoding.Default);
-            StreamWriter writer = new StreamWriter(filename, true, noBOM);
+            StreamWriter writer = new StreamWriter(filename, false, noBOM);
             string line;
 
             while ((line = reader.ReadLine()) != null)
             {
                 writer.WriteLine(line);
             }
-            writer.Flush();
+            writer.Close();
         }
     }
 
