@@ -1075,7 +1075,7 @@ namespace FirmwareGenerator
             }
             // The outputs get an upper-cased name with .S37 and .DAT extensions, and existing
             // files with those names are deleted first.
-            fileName = fileName.ToUpper();
+            fileName = Path.Combine(Path.GetDirectoryName(fileName), Path.GetFileName(fileName).ToUpper());
             fileName = Path.ChangeExtension(fileName, ".S37");
             if (File.Exists(fileName))
             {

@@ -22,9 +22,9 @@ namespace HDFAT.Tests
             SeedWrite("seed.s37", true);
             NSR_Support generator = new NSR_Support();
             NSR_Support.FirmwareDetails fd = generator.CreateFDFromFile("seed.s37", false);
-            generator.GenerateFirmware(fd, "pair.s37");
-            Assert.Equal(Describe(fd), Describe(ReadBack("PAIR.S37")));
-            Assert.Equal(Describe(fd), Describe(ReadBack("PAIR.DAT")));
+            generator.GenerateFirmware(fd, Path.Combine(this.Folder, "pair.s37"));
+            Assert.Equal(Describe(fd), Describe(ReadBack(Path.Combine(this.Folder, "PAIR.S37"))));
+            Assert.Equal(Describe(fd), Describe(ReadBack(Path.Combine(this.Folder, "PAIR.DAT"))));
         }
 
         [Fact]

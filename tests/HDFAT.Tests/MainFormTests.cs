@@ -26,7 +26,10 @@ namespace HDFAT.Tests
                 Answered(form.Show);
                 Assert.StartsWith("Host Download File Appending Tool     ", form.Text);
                 Assert.False(Field<Button>(form, "OpenFile").Enabled);
-                Assert.True(Field<Button>(form, "LicenseKey").Visible);
+                Button licenseKey = Field<Button>(form, "LicenseKey");
+                GroupBox group = Field<GroupBox>(form, "groupBox2");
+                Assert.True(licenseKey.Visible);
+                Assert.InRange(group.RectangleToClient(licenseKey.RectangleToScreen(licenseKey.ClientRectangle)).Bottom, 0, group.ClientSize.Height);
                 form.Close();
             }
         }
