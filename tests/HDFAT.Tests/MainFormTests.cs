@@ -200,5 +200,36 @@ namespace HDFAT.Tests
                 Assert.True(Field<Button>(form, "GenerateFile").Enabled);
             }
         }
+
+        [Fact]
+        public void BlockList_ShowsTheSelectedBlockAndDeleteBlockRemovesIt()
+        {
+            SeedWrite("seed.s37", true);
+            using (MainForm form = Loaded("seed.s37"))
+            {
+                // Behind the license UpdateBlocks leaves the list empty; it is filled as it does.
+                ListBox blockBox = Field<ListBox>(form, "BlockBox");
+                blockBox.Items.AddRange(Firmware(form).Blocks.Select(b => (object)b.FileName).ToArray());
+                blockBox.SelectedIndex = 1;
+                Assert.StartsWith("Block: seed.tex", Field<RichTextBox>(form, "BlockInfo").Text);
+                Call(form, "toolStripMenuItem1_Click", null, EventArgs.Empty);
+                Assert.Equal(new[] { "prog.bin" }, Firmware(form).Blocks.Select(b => b.FileName));
+            }
+        }
+
+        [Fact]
+        public void Closing_WithChangesAsksAndSavesThemBeforeTheWindowCloses()
+        {
+            SeedWrite("seed.s37", true);
+            MainForm form = Loaded("seed.s37");
+            Answered(form.Show);
+            Click(form, "MakeConfigOnly_Click");
+            Answered(form.Close,
+                save => save.DialogResult = DialogResult.Yes,
+                FileChoose(Path.Combine(this.Folder, "pt.dat")),
+                created => created.DialogResult = DialogResult.OK);
+            Assert.True(form.IsDisposed);
+            Assert.Equal(new[] { "seed.tex" }, ReadBack("pt.dat").Blocks.Select(b => b.FileName));
+        }
     }
 }
