@@ -743,6 +743,12 @@ namespace FirmwareGenerator
                                 {	// then had header data in first record, like in the DAT->S37 conversion
                                     fd.NewFormat = true;
                                 }
+                                else
+                                {
+                                    // An old-format file is read again below, so later chunks skip
+                                    // this check.
+                                    headerPayloadRead = true;
+                                }
                             }
 
                             if (fd.NewFormat)
@@ -1274,16 +1280,17 @@ namespace FirmwareGenerator
             Console.WriteLine("Processing:" + filename);
 
             string[] buffer = File.ReadAllLines(filename);
-            int length = -1;
+            int length = 0;
             foreach (string line in buffer) 
             {
                 // Every line needs at least four characters, because a blank line makes Substring
-                // throw. Records are copied unchanged, addresses included.
+                // throw. Records are copied unchanged, addresses included, and each adds its count
+                // less the 4 address bytes and the checksum byte to the length.
                 int currentFileAdress = int.Parse(line.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
                 int Streclength = line.Length;
 
                 nsr.Srecords.Add(line);
-                length += line.Length;
+                length += currentFileAdress - 5;
             }
             nsr.Header.BlockByteLength = length;
             nsr.Header.DataFormat = 0;
@@ -1318,6 +1325,7 @@ namespace FirmwareGenerator
             p1.StartInfo.Arguments = temp_file_name + ".bin";
             p1.Start();
             p1.WaitForExit();
+            p1.Dispose();
 
             // convert .gz to CFF (firm ware format file)
             Process p2 = new Process();
@@ -1326,6 +1334,7 @@ namespace FirmwareGenerator
             p2.StartInfo.Arguments = temp_file_name + ".bin.gz " + temp_file_name + ".cff";
             p2.Start();
             p2.WaitForExit();
+            p2.Dispose();
 
             // convert to NSR
             byte[] CFF_bytes = File.ReadAllBytes(temp_file_name + ".cff");
@@ -1583,7 +1592,7 @@ namespace FirmwareGenerator
             if (cff.Count % 4 != 0)
             {
                 byte pad = 0xFF;
-                int padCount = cff.Count % 4;
+                int padCount = 4 - (cff.Count % 4);
                 while (padCount-- > 0)
                 {
                     cff.Add(pad);
@@ -1603,15 +1612,15 @@ namespace FirmwareGenerator
 	
             nsr.Header.BlockByteLength = cff.Count;
             
-            // Each record's address equals its offset in the payload.
+            // Each record's address is its offset in the payload plus startAddress.
             for (int i = startAddress; i < (cff.Count + startAddress); i += LINE_LENGTH)
             {
                 int length = LINE_LENGTH;
-                if (length + i > cff.Count)
+                if (length + i - startAddress > cff.Count)
                 {
-                    length = cff.Count - i;
+                    length = cff.Count - (i - startAddress);
                 }
-                nsr.Srecords.Add(SupportFunctions.MakeSrecord(cff.GetRange(i, length).ToArray(), i));
+                nsr.Srecords.Add(SupportFunctions.MakeSrecord(cff.GetRange(i - startAddress, length).ToArray(), i));
             }
             return nsr;
         }
@@ -1972,6 +1981,7 @@ namespace FirmwareGenerator
                 // flushed.
                 File.Delete(filename);
                 File.Copy(temp2, filename);
+                File.Delete(temp2);
             }
             else
             {

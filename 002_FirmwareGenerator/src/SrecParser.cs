@@ -307,7 +307,7 @@ namespace FirmwareGenerator
                 // Bit layout: 31-24 block type, 23-8 software ID, 7-2 hardware ID, 1-0 data
                 // format. For example, 0x0312340D gives type 3, software 0x1234, hardware 3,
                 // format 1.
-                nsr.Header.BlockType = (int)(info & 0xFF000000) >> 24;
+                nsr.Header.BlockType = (int)((info & 0xFF000000) >> 24);
                 nsr.Header.SoftwareID = ((info & 0x00FFFF00) >> 8);
                 nsr.Header.HardwareID = ((info & 0x000000FC) >> 2);
                 nsr.Header.DataFormat = (info & 0x00000003);

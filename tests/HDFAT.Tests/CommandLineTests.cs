@@ -60,6 +60,11 @@ namespace HDFAT.Tests
             string payload = Data(fd.Blocks[1]);
             Assert.StartsWith("1F8B", payload);
             Assert.Equal("E8030000", payload.Substring(2 * tone.CompressedDataLength - 8, 8));
+
+            // An old-format seed takes the attachment from address -1, its two length words first.
+            SeedWrite("old.s37", true, false);
+            Run("/f=old.s37", "/s=0001", "/w=tone.wav", "/o=old-out.s37");
+            Assert.Contains(File.ReadAllLines("old-out.s37"), line => line.StartsWith("S365FFFFFFFF000003E8"));
         }
 
         [Fact]

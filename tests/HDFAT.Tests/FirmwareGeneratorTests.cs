@@ -22,6 +22,8 @@ namespace HDFAT.Tests
             SeedWrite("seed.s37", true);
             NSR_Support generator = new NSR_Support();
             NSR_Support.FirmwareDetails fd = generator.CreateFDFromFile("seed.s37", false);
+            // The block type takes the header's whole top byte.
+            fd.Blocks[0].Header.BlockType = 0x80;
             generator.GenerateFirmware(fd, Path.Combine(this.Folder, "pair.s37"));
             Assert.Equal(Describe(fd), Describe(ReadBack(Path.Combine(this.Folder, "PAIR.S37"))));
             Assert.Equal(Describe(fd), Describe(ReadBack(Path.Combine(this.Folder, "PAIR.DAT"))));

@@ -41,16 +41,16 @@ namespace HDFAT.Tests
         }
 
         /// <summary>
-        /// Writes a new-format seed with the library: a program block from prog.bin and a config
-        /// block from seed.tex. Without a Software ID its SWID= record is left out.
+        /// Writes a seed with the library, new-format unless asked: a program block from prog.bin
+        /// and a config block from seed.tex. Without a Software ID its SWID= record is left out.
         /// </summary>
-        protected static void SeedWrite(string name, bool withSoftwareId)
+        protected static void SeedWrite(string name, bool withSoftwareId, bool newFormat = true)
         {
             File.WriteAllBytes("prog.bin", Enumerable.Range(1, 200).Select(i => (byte)i).ToArray());
             File.WriteAllLines("seed.tex", new[] { "&", "0060" + Hex("SEEDCFG") + "00", "0001000500", "$" });
             NSR_Support generator = new NSR_Support();
             NSR_Support.FirmwareDetails fd = new NSR_Support.FirmwareDetails();
-            fd.NewFormat = true;
+            fd.NewFormat = newFormat;
             fd.SWID = "0001";
             fd.Interfaces = "0005004D";
             fd.Application = "APP";
@@ -59,8 +59,8 @@ namespace HDFAT.Tests
             fd.EC_Level = "0001";
             fd.StartAddress = "00000000";
             fd.EndAddress = "000000C8";
-            fd.Blocks.Add(generator.CreateNSR("prog.bin", "0", "0001", "0", "02", "APP", "", 0, true));
-            fd.Blocks.Add(generator.CreateNSR("seed.tex", "0", "0001", "0", "06", "SEEDCFG", "", 0, true));
+            fd.Blocks.Add(generator.CreateNSR("prog.bin", "0", "0001", "0", "02", "APP", "", fd.StartAddressGet(), newFormat));
+            fd.Blocks.Add(generator.CreateNSR("seed.tex", "0", "0001", "0", "06", "SEEDCFG", "", fd.StartAddressGet(), newFormat));
             generator.NSR_List_to_S37_File(fd, name);
             if (!withSoftwareId)
                 File.WriteAllLines(name, File.ReadAllLines(name).Where(line => !line.Contains("SWID=")));

@@ -159,6 +159,8 @@ namespace HDFAT.Tests
             Assert.Equal("       SOUND", block.SoftwareVersionGet());
             Assert.Equal(1, block.Header.DataFormat);
             Assert.Equal(300, block.Header.UnCompressedDataLength);
+            // The compressed payload is padded to whole words before its 2-byte checksum.
+            Assert.Equal(0, (block.Header.BlockByteLength - 2) % 4);
         }
 
         [Fact]
