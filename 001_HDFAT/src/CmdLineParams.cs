@@ -281,7 +281,7 @@ namespace HDFAT
             {
                 string[] tmp = argument.Split(trimChars, StringSplitOptions.RemoveEmptyEntries);
                 
-                switch (tmp[0].ToUpper())
+                switch (tmp.Length > 0 ? tmp[0].ToUpper() : string.Empty)
                 {
                     case "F":
                     case "O":

@@ -214,6 +214,14 @@ namespace HDFAT
         private void CommandLineExecute(CmdLineParams parameters)
         {
             this.SetGlobalFirmware(parameters.inputFilename, true);
+            // The reader ends the run itself on a file that it cannot read, so no download file
+            // here means that the name is not a .S37 or .DAT file.
+            if (this.m_globalFirmware == null)
+            {
+                Console.WriteLine("");
+                Console.WriteLine("ERROR: <" + parameters.inputFilename + "> is not a .S37 or .DAT file");
+                System.Environment.Exit(1);
+            }
 
             // The Software ID read from the file, and the SWID that the header is written with, are
             // replaced by the one given on the command line.
@@ -401,6 +409,16 @@ namespace HDFAT
                         {
                             MessageBox.Show(err, "Error", System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Error);
                         }
+                        else if (err != null)
+                        {
+                            // The reader has shown why the file could not be loaded. The file that
+                            // was open is closed, as the names above no longer belong to it.
+                            this.m_globalFirmware = null;
+                            this.m_globalFirmwareDir = null;
+                            this.m_globalFirmwareFileName = null;
+                            this.m_haveSoftwareID = true;
+                            this.UpdateBlocks();
+                        }
                     }
                     else
                         MessageBox.Show("Invalid Download File extension: " + ext, "Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -528,8 +546,8 @@ namespace HDFAT
                 if (filename.Contains("."))
                     Ext = filename.Substring(filename.LastIndexOf(".")).ToUpper();
 
-                // If the file already exists...
-                if (System.IO.File.Exists(filename))                    
+                // If the file already exists and is one that is written below...
+                if (System.IO.File.Exists(filename) && (Ext == ".DAT" || Ext == ".S37"))
                     System.IO.File.Delete(filename);
 
                 // Write the file
@@ -1657,6 +1675,7 @@ namespace HDFAT
 
             // The list is rebuilt right after, keeping its indexes aligned with Blocks.
             this.m_globalFirmware.Blocks.RemoveAt(this.BlockBox.SelectedIndex);
+            this.m_fileDirty = true;
             this.UpdateBlocks();
         }
 

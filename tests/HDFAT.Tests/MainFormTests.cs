@@ -70,6 +70,12 @@ namespace HDFAT.Tests
                 {
                     Assert.Equal(this.Folder + Path.DirectorySeparatorChar, regKey.GetString("OpenFileLocation"));
                 }
+
+                // A file that fails to load closes the one that was open; its names are not kept.
+                File.WriteAllText("bad.s37", "S70500000000FA\r\n");
+                Click(form, "OpenFile_Click", FileChoose(Path.Combine(this.Folder, "bad.s37")), message => message.DialogResult = DialogResult.OK);
+                Assert.Null(Firmware(form));
+                Assert.Null(Field<string>(form, "m_globalFirmwareFileName"));
             }
         }
 
@@ -170,6 +176,13 @@ namespace HDFAT.Tests
             using (MainForm form = Loaded("seed.s37"))
             {
                 Click(form, "RemoveProgramFiles_Click");
+                // Another extension is refused, and a file of that name is left as it was.
+                File.WriteAllText("keep.bin", "kept");
+                Click(form, "GenerateFile_Click",
+                    FileChoose(Path.Combine(this.Folder, "keep.bin")),
+                    replace => replace.DialogResult = DialogResult.Yes,
+                    refused => refused.DialogResult = DialogResult.OK);
+                Assert.Equal("kept", File.ReadAllText("keep.bin"));
                 Click(form, "GenerateFile_Click", FileChoose(Path.Combine(this.Folder, "out.dat")), created => created.DialogResult = DialogResult.OK);
             }
             NSR_Support.FirmwareDetails fd = ReadBack("out.dat");
@@ -216,6 +229,7 @@ namespace HDFAT.Tests
                 Assert.StartsWith("Block: seed.tex", Field<RichTextBox>(form, "BlockInfo").Text);
                 Call(form, "toolStripMenuItem1_Click", null, EventArgs.Empty);
                 Assert.Equal(new[] { "prog.bin" }, Firmware(form).Blocks.Select(b => b.FileName));
+                Assert.True(Field<Button>(form, "GenerateFile").Enabled);
             }
         }
 
