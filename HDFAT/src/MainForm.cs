@@ -949,14 +949,13 @@ namespace HDFAT
                     return; 
                 }
 
-                // ext holds the file name without its folder, not the extension. It becomes the
-                // block's FileName.
-                string ext = System.IO.Path.GetFileName(Reader.FileName);
+                // The file name without its folder becomes the block's FileName.
+                string blockFileName = System.IO.Path.GetFileName(Reader.FileName);
 
                 // the actual extension
-                string ext2 = Path.GetExtension(ext).ToUpper();
+                string ext = Path.GetExtension(blockFileName).ToUpper();
 
-                if ((ext2 == ".TEX") || (ext2 == ".TXT"))
+                if ((ext == ".TEX") || (ext == ".TXT"))
                 {
                     // this may change to include the selected interface.  Clone the configuration.
                     string TransientConfigurationPath = this.TransientConfigFileCreate(Reader.FileName, selectedInterface);
@@ -964,9 +963,9 @@ namespace HDFAT
                     // Load new file
                     FirmwareGenerator.NSR configBlock = this.m_fileGenerator.CreateNSR(
                                                             TransientConfigurationPath,
-                                                            MainForm.HARDWARE_ID_OF_ZERO,
+                                                            MainForm.NO_COMPRESSION,
                                                             oldNSR.SoftwareIdAsString(),
-                                                            "0",
+                                                            MainForm.HARDWARE_ID_OF_ZERO,
                                                             MainForm.BLOCK_TYPE_CONFIG,
                                                             oldNSR.SoftwareVersionGet(),
                                                             oldNSR.ReserveDataGet(),
@@ -974,17 +973,17 @@ namespace HDFAT
                                                             this.m_globalFirmware.NewFormat);
 
                     // For checking for other configs, don't forget this.
-                    configBlock.FileName = ext;
+                    configBlock.FileName = blockFileName;
 
                     if (this.ConfigBlockValidate(configBlock))
                     {
                         // The name is upper-cased only after validation, so error messages show it
                         // as the user picked it.
-                        configBlock.FileName = ext.ToUpper();
+                        configBlock.FileName = blockFileName.ToUpper();
 
                         // Excludes extracting config name from config file when GeneratePassThru while keeps original functionality when actual config files 
                         // are being attached
-                        this.m_globalFirmware.Configuration = this.ConfigurationNameExtract(TransientConfigurationPath, ext2);
+                        this.m_globalFirmware.Configuration = this.ConfigurationNameExtract(TransientConfigurationPath, ext);
 
                         File.Delete(TransientConfigurationPath);
 
@@ -1005,7 +1004,7 @@ namespace HDFAT
                     }
                 }
                 else
-                    MessageBox.Show("Invalid Config file extension: " + ext2, "Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show("Invalid Config file extension: " + ext, "Error!", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -1495,20 +1494,20 @@ namespace HDFAT
         /// </summary>
         private void MakeConfigOnly()
         {
-            // configBlocks collects every block that is not of CONFIG_TYPE. All of these are
-            // removed, binary blocks included, unlike in ProgramSegmentsRemove.
-            var configBlocks = new List<FirmwareGenerator.NSR>();
+            // Every block that is not of CONFIG_TYPE is removed, binary blocks included, unlike in
+            // ProgramSegmentsRemove.
+            var blocksToRemove = new List<FirmwareGenerator.NSR>();
             foreach (FirmwareGenerator.NSR refBlock in this.m_globalFirmware.Blocks)
             {
                 if (refBlock.BlockType != CONFIG_TYPE)
                 {
-                    configBlocks.Add(refBlock);
+                    blocksToRemove.Add(refBlock);
                 }
             } //foreach
             // With nothing to remove, Application, EC_Level and the dirty flag stay as they were.
-            if (configBlocks.Count > 0)
+            if (blocksToRemove.Count > 0)
             {
-                foreach (FirmwareGenerator.NSR b in configBlocks)
+                foreach (FirmwareGenerator.NSR b in blocksToRemove)
                 {
                     this.m_globalFirmware.Blocks.Remove(b);
                 }
@@ -1559,12 +1558,12 @@ namespace HDFAT
                 {
                     // Only the chosen file's blocks are taken, appended in their order after the
                     // existing ones; its other fields are not merged.
-                    FirmwareGenerator.NSR_Support.FirmwareDetails firstFile = this.m_fileGenerator.CreateFDFromFile(fileName,false) ;
-                    for (int I = 0; I < firstFile.Blocks.Count; ++I)
+                    FirmwareGenerator.NSR_Support.FirmwareDetails firmwareFile = this.m_fileGenerator.CreateFDFromFile(fileName,false) ;
+                    for (int I = 0; I < firmwareFile.Blocks.Count; ++I)
                     {
                         // The file is marked dirty only when it contributed at least one block.
                         this.m_fileDirty = true;
-                        this.m_globalFirmware.Blocks.Add(firstFile.Blocks[I]);
+                        this.m_globalFirmware.Blocks.Add(firmwareFile.Blocks[I]);
                     }
                     this.UpdateBlocks();
                 }
