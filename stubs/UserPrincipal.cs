@@ -18,11 +18,6 @@ namespace System.DirectoryServices.AccountManagement
             get { throw new InvalidOperationException("No directory is available to look up the current user."); }
         }
 
-        public string DisplayName
-        {
-            get { return null; }
-        }
-
         public string DistinguishedName
         {
             get { return null; }

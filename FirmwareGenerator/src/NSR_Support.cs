@@ -405,7 +405,7 @@ namespace FirmwareGenerator
                 {
                     LinkedListNode<string> j = i.Next; // step j
 
-                    string record = i.Value as string;
+                    string record = i.Value;
 
                     // Lines not starting with S and S7 records are dropped before anything else is
                     // looked at.
@@ -677,7 +677,7 @@ namespace FirmwareGenerator
                             while (i != null)
                             {
                                 LinkedListNode<string> j = i.Next; // step j
-                                string record = i.Value as string;
+                                string record = i.Value;
 
                                 if (record.StartsWith("S") == false || record.StartsWith("S7"))
                                 {
@@ -770,7 +770,6 @@ namespace FirmwareGenerator
                                     }
 
 
-                                    StringList tempSList = new StringList();
                                     // ParseHeader is expected to fill fd.Blocks with one NSR per
                                     // block, each with its BlockByteLength, which drives the
                                     // filling loop below.
@@ -887,14 +886,14 @@ namespace FirmwareGenerator
                 // GenerateHeader writes them back.
                 if (record.StartsWith("FF "))
                 {
-                    string doppleName = record.Substring(3);
-                    if (!doppleName.StartsWith("REM "))
+                    string commentText = record.Substring(3);
+                    if (!commentText.StartsWith("REM "))
                     {
                         // Each comment is wrapped in spaces so CommentValueExtract always finds a
                         // space after the last value.
-                        allHeaderComments += " " + doppleName + " ";
+                        allHeaderComments += " " + commentText + " ";
                     }
-                    returnValue.Comments.Add("REM " + doppleName);
+                    returnValue.Comments.Add("REM " + commentText);
                 }
                 else
                 {
@@ -919,8 +918,8 @@ namespace FirmwareGenerator
 
             // The 00 and 01 records must both be present, because a missing key throws
             // KeyNotFoundException.
-            returnValue.Interfaces = (string)s00Flagged["00"];
-            string Info = (string)s00Flagged["01"];
+            returnValue.Interfaces = s00Flagged["00"];
+            string Info = s00Flagged["01"];
             // The two characters after the 01 type are the 02 or 03 that GenerateHeader writes as
             // fileEndRecordID.
             string dataFormat = Info.Substring(0, 2);
@@ -993,21 +992,21 @@ namespace FirmwareGenerator
         /// file-buffer[4..7] Compressed Data Length
         /// </summary>
         public NSR CreateNSR(string Filename, string Compress, string SoftwareID, string HardwareID, string BlockType, string SoftwareVersion,
-                              string ReservedData, int StartAdress, bool NewFileFormat)
+                              string ReservedData, int StartAddress, bool NewFileFormat)
         {
             NSR returnValue = null;
 
-            string extension = Filename.ToUpper();
+            string upperFilename = Filename.ToUpper();
 
             // Text blocks pick a converter by .TXT or .TEX anywhere in the upper-cased path. With
             // neither, returnValue stays null and the header assignments below fail.
             if (IsTextBlockType(BlockType)) 
             {
-                if (extension.Contains(".TXT"))
+                if (upperFilename.Contains(".TXT"))
                 {
                     returnValue = TXT_to_NSR(Filename, NewFileFormat);
                 }
-                else if (extension.Contains(".TEX"))
+                else if (upperFilename.Contains(".TEX"))
                 {
                     returnValue = TEX_to_NSR(Filename, NewFileFormat);
                 }
@@ -1036,17 +1035,17 @@ namespace FirmwareGenerator
                 }
                 // Intel HEX and .dfw images are picked by name as the text blocks are; any other
                 // file is raw binary.
-                if (extension.Contains(".HEX"))
+                if (upperFilename.Contains(".HEX"))
                 {
-                    returnValue = HEX_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                    returnValue = HEX_to_NSR(Filename, compress, StartAddress, NewFileFormat);
                 }
-                else if (extension.Contains(".DFW"))
+                else if (upperFilename.Contains(".DFW"))
                 {
-                    returnValue = DFW_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                    returnValue = DFW_to_NSR(Filename, compress, StartAddress, NewFileFormat);
                 }
                 else
                 {
-                    returnValue = BIN_to_NSR(Filename, compress, StartAdress, NewFileFormat);
+                    returnValue = BIN_to_NSR(Filename, compress, StartAddress, NewFileFormat);
                 }
 		    }
 
@@ -1208,22 +1207,22 @@ namespace FirmwareGenerator
                         // Only the leading run of hex digits counts, after upper-casing. Text
                         // after it, such as a # comment, is ignored.
                         string ConfigLine = ConfigItem.Match(s).Groups["ConfigItem"].Value;
-                        int confiLineLength = ConfigLine.Length;
-                        if (confiLineLength > 0) 
+                        int configLineLength = ConfigLine.Length;
+                        if (configLineLength > 0) 
                         {
                             // The last two hex characters of each line are left out of the record,
                             // so "0C010B0022" gives the 4 bytes 0C010B00 and adds 4 to the length.
-                            string temp = SupportFunctions.MakeSrecord(ConfigLine.Substring(0, confiLineLength - 2), fileOffset);
+                            string temp = SupportFunctions.MakeSrecord(ConfigLine.Substring(0, configLineLength - 2), fileOffset);
                             nsr.Srecords.Add(temp);
 
                             // The old format writes every record at offset -1, while the new
                             // format advances the offset by the bytes written.
                             if (newFileFormat)
                             {
-                                fileOffset += (confiLineLength - 2) / 2;
+                                fileOffset += (configLineLength - 2) / 2;
                             }
 
-                            length += (confiLineLength - 2) / 2;
+                            length += (configLineLength - 2) / 2;
                         }
                     }
                 }
@@ -1242,7 +1241,7 @@ namespace FirmwareGenerator
 
             Console.WriteLine("Processing:" + filename);
 
-            Regex index = new Regex(@"^\$(?<ConfigItem>\w+)\s*;*", RegexOptions.Compiled);
+            Regex ConfigItem = new Regex(@"^\$(?<ConfigItem>\w+)\s*;*", RegexOptions.Compiled);
             string[] buffer = File.ReadAllLines(filename);	// presumably $0C010B0022
             int fileOffset = (newFileFormat) ? 0 : -1;    // File offset is used in NSR creation.  0 for new file format, -1 for old file format- they write offsets differently
             int length = -1;
@@ -1252,7 +1251,7 @@ namespace FirmwareGenerator
                 // characters per byte for both the offset and the length.
                 if (line.StartsWith("$"))
                 {
-                    string t = SupportFunctions.AsciiToAsciiHex(index.Match(line).Groups["ConfigItem"].Value);
+                    string t = SupportFunctions.AsciiToAsciiHex(ConfigItem.Match(line).Groups["ConfigItem"].Value);
                     nsr.Srecords.Add(SupportFunctions.MakeSrecord(t, fileOffset));
                     if (newFileFormat) 
                     {
@@ -1286,11 +1285,10 @@ namespace FirmwareGenerator
                 // Every line needs at least four characters, because a blank line makes Substring
                 // throw. Records are copied unchanged, addresses included, and each adds its count
                 // less the 4 address bytes and the checksum byte to the length.
-                int currentFileAdress = int.Parse(line.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
-                int Streclength = line.Length;
+                int recordCount = int.Parse(line.Substring(2, 2), System.Globalization.NumberStyles.HexNumber);
 
                 nsr.Srecords.Add(line);
-                length += currentFileAdress - 5;
+                length += recordCount - 5;
             }
             nsr.Header.BlockByteLength = length;
             nsr.Header.DataFormat = 0;
@@ -1696,7 +1694,6 @@ namespace FirmwareGenerator
                 {
                     // UserPrincipal.Current can throw outside a domain. Any failure falls through
                     // to the machine and user name.
-                    var name = UserPrincipal.Current.DisplayName;
                     windowsDistinguishedName = UserPrincipal.Current.DistinguishedName;
                 }
                 catch { }
@@ -1772,18 +1769,18 @@ namespace FirmwareGenerator
             }
             // StartAddress and EndAddress are inserted as they are and must be 8 characters each
             // for FillHeaderDetails to read them back.
-            string temp2 = string.Format("01{0}{1}{2}{3}{4}{5}",
+            string recordData = string.Format("01{0}{1}{2}{3}{4}{5}",
                 fileEndRecordID,
                 BPH_ASCII_HEX.Substring(0, 20),
                 App_ASCII_HEX.Substring(0, 20),
                 Cfg_ASCII_HEX.Substring(0, 20),
                 fd.StartAddress, fd.EndAddress);
 
-            returnHeader.Add(SupportFunctions.MakeS0Record(temp2));
+            returnHeader.Add(SupportFunctions.MakeS0Record(recordData));
 
 		    if(fd.AladdinPID != "0"){
-			    temp2 = string.Format("04{0}",fd.AladdinPID);
-			    returnHeader.Add( SupportFunctions.MakeS0Record(temp2));
+			    recordData = string.Format("04{0}",fd.AladdinPID);
+			    returnHeader.Add( SupportFunctions.MakeS0Record(recordData));
 		    }
 
             
@@ -1794,7 +1791,7 @@ namespace FirmwareGenerator
         public void NSR_List_to_S37_File(FirmwareDetails fd, string filename) 
         {
             // Counts every line written, including the blank placeholder, for S37FileSizeInject.
-            int s37 = 0;
+            int lineCount = 0;
             using (StreamWriter file = new StreamWriter(
                                          new FileStream(filename, FileMode.Create,
                                                         FileAccess.Write, FileShare.None))) 
@@ -1803,7 +1800,7 @@ namespace FirmwareGenerator
                 foreach (string s in GenerateHeader(fd)) 
                 {
                     file.WriteLine(s);
-                    s37++;
+                    lineCount++;
                 }
                 StringBuilder hex = new StringBuilder();
 
@@ -1836,7 +1833,7 @@ namespace FirmwareGenerator
                             tempString = nsrString.Substring(address, _LineLength);
                         }
                         file.WriteLine(SupportFunctions.MakeSrecord(tempString, address / 2));
-                        s37++;
+                        lineCount++;
                         address += _LineLength;
                     } while (address < nsrString.Length);
                     foreach (NSR nsr in fd.Blocks) 
@@ -1844,7 +1841,7 @@ namespace FirmwareGenerator
                         foreach (string s in nsr.Srecords) 
                         {
                             file.WriteLine(s);
-                            s37++;
+                            lineCount++;
                         }
                     }
                 } 
@@ -1855,21 +1852,21 @@ namespace FirmwareGenerator
                         foreach (string s in nsr.Srecords) 
                         {
                             file.WriteLine(s);
-                            s37++;
+                            lineCount++;
                         }
                         if (nsr.Header.BlockType != CONFIG_TYPE)
                         {
                             // The old format marks the end of each non-configuration block with a
                             // 031E S0 record.
                             file.WriteLine(SupportFunctions.MakeS0Record("031E"));
-                            s37++;
+                            lineCount++;
                         }
                     }
                 }
 
                 // This closing record follows all data records.
                 file.WriteLine("S70500000000FA");
-                s37++;
+                lineCount++;
                 file.Flush();
 			}
 
@@ -1878,7 +1875,7 @@ namespace FirmwareGenerator
             {
                 // The size is injected after the writer has closed the file, by rewriting a copy
                 // of it.
-                S37FileSizeInject(filename, fd.s37SizeIndex, s37);
+                S37FileSizeInject(filename, fd.s37SizeIndex, lineCount);
             }
         }
             
@@ -1889,12 +1886,12 @@ namespace FirmwareGenerator
         /// </summary>
         public void S37FileSizeInject(string filename, int injectionIndex, int numLines)
         {
-            String temp2 = Path.GetTempFileName();
+            String tempFileName = Path.GetTempFileName();
 
             int injLine = 0;
             bool stillGood = true;
             FileStream wholeFile = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.None);
-            FileStream newFile = new FileStream(temp2, FileMode.Create, FileAccess.Write, FileShare.None);
+            FileStream newFile = new FileStream(tempFileName, FileMode.Create, FileAccess.Write, FileShare.None);
 
 
             using (StreamReader file = new StreamReader(wholeFile))
@@ -1948,16 +1945,15 @@ namespace FirmwareGenerator
                     // write the last file size
                     if (injLine < numLines)
                     {
-                        // The size record counts itself. temp is built with the size before
-                        // insertion, and adding its length gives temp1. If the lines total 5000
-                        // bytes and that record is 40 characters, the stored size is 5040. This
-                        // equals the rewritten file's length as long as both numbers have the same
-                        // digit count, because the record then keeps the same length. The blank
-                        // placeholder's CR LF is already in the total.
-                        String temp = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", totalFileSize));
-                        int temp1 = totalFileSize + temp.Length;
-                        String sizeRecord = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", temp1));
-                        int temp3 = sizeRecord.Length;
+                        // The size record counts itself. firstSizeRecord is built with the size
+                        // before insertion, and adding its length gives fileSize. If the lines
+                        // total 5000 bytes and that record is 40 characters, the stored size is
+                        // 5040. This equals the rewritten file's length as long as both numbers
+                        // have the same digit count, because the record then keeps the same
+                        // length. The blank placeholder's CR LF is already in the total.
+                        String firstSizeRecord = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", totalFileSize));
+                        int fileSize = totalFileSize + firstSizeRecord.Length;
+                        String sizeRecord = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", fileSize));
                         tempFile.WriteLine(sizeRecord);
                         while (file.Peek() >= 0)
                         {
@@ -1980,12 +1976,12 @@ namespace FirmwareGenerator
                 // The original is replaced only after the complete copy has been written and
                 // flushed.
                 File.Delete(filename);
-                File.Copy(temp2, filename);
-                File.Delete(temp2);
+                File.Copy(tempFileName, filename);
+                File.Delete(tempFileName);
             }
             else
             {
-                File.Delete(temp2);
+                File.Delete(tempFileName);
             }
         }
         /// <summary>
@@ -2072,13 +2068,12 @@ namespace FirmwareGenerator
                     totalFileSize += file[k].Length + 2;
                 }
 
-                string temp = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", totalFileSize));
-                int temp1 = totalFileSize + temp.Length;
+                string firstSizeRecord = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", totalFileSize));
+                int fileSize = totalFileSize + firstSizeRecord.Length;
 
-                String temp2 = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", temp1));
-                int temp3 = temp2.Length;
+                String sizeRecord = SupportFunctions.MakeCommentRecord(String.Format("HDLFileSize={0}", fileSize));
 
-                file[injectionIndex] = temp2;
+                file[injectionIndex] = sizeRecord;
             }
         }
 
@@ -2098,8 +2093,6 @@ namespace FirmwareGenerator
 
             byte[] pidBytes = SupportFunctions.StringToByteArray(pid);	// first four characters in datfile
             byte[] ecBytes = SupportFunctions.StringToByteArray(ec);	// second four characters 
-
-            int dataLength = s37.Count;
 
             foreach (string srecLine in s37)
             {
@@ -2216,7 +2209,6 @@ namespace FirmwareGenerator
                     // Each record ends in CR LF, as its length byte counts.
                     file.NewLine = "\r\n";
                     if (fs != null) {
-                        int size = datContents.Count;
                         foreach (string s in datContents) {
                             file.WriteLine(s);
                         }
