@@ -535,7 +535,7 @@ namespace FirmwareGenerator
                 if (nsr.Srecords.Count > 0) 
                 {
                     nsr.Header.BlockByteLength = 0; // unknown
-                    nsr.Header.BlockType = 0x06; // configuration
+                    nsr.Header.BlockType = CONFIG_TYPE;
                     nsr.Header.CompressedDataLength = 0; // uncompressed
                     nsr.Header.DataFormat = 0;
                     nsr.Header.HardwareID = 0; // unknown

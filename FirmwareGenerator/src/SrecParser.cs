@@ -11,7 +11,7 @@ namespace FirmwareGenerator
     /// </summary>
     public class Block
     {
-        //Lenth Fields
+        //Length Fields
         public int CompressedDataLength;
         public int UnCompressedDataLength;
         public int BlockByteLength;
@@ -372,7 +372,7 @@ namespace FirmwareGenerator
         /// </summary>
         public static int GetAddress(string Srecord)
         {
-            string Address = null; ;
+            string Address = null;
             if (Srecord.StartsWith("S0"))
             {
                 Address = Srecord.Substring(4, 4);
@@ -413,16 +413,13 @@ namespace FirmwareGenerator
         /// </summary>
         public static byte[] StrToByteArray(string str)
         {
-            byte[] testarray;
             byte[] buffer = new UTF8Encoding().GetBytes(str);
             System.Collections.Generic.List<byte> Bytesstr = new System.Collections.Generic.List<byte>(buffer);
 
             Bytesstr.Add(0x0D);
             Bytesstr.Add(0x0A);
 
-            testarray = Bytesstr.ToArray();
-
-            return testarray;
+            return Bytesstr.ToArray();
         }
 
         /// <summary>

@@ -229,8 +229,6 @@ namespace HDFAT
             this.m_globalFirmware.SWID = parameters.softwareId;
 
             {
-                string fileName = null;
-
                 var configBlocks = new List<FirmwareGenerator.NSR>();
                 if (parameters.configFile != null)
                 {
@@ -266,11 +264,6 @@ namespace HDFAT
 
                     // the config blocks are added at the end.
                     configBlocks.Add(configBlock);
-
-                    if (fileName == null)
-                    {
-                        fileName = configBlock.FileName;
-                    }
                 }
 
                 Console.WriteLine("");
@@ -695,12 +688,11 @@ namespace HDFAT
         string[] GetObjectInfo(object o, string name)
         {
             StringList ret = new StringList();
-            int l_max = 0, r_max = 0;
+            int l_max = 0;
             var info = EnumFieldsRec(o);
             foreach (var i in info)
             {
                 l_max = l_max > i.Key.Length ? l_max : i.Key.Length;
-                r_max = r_max > i.Value.Length ? r_max : i.Value.Length;
             }
             // Keys are right-aligned to the longest key. With keys ".PID" and ".EC_Level" (9
             // characters), the first prints as "     .PID=>[...]", prefixed by name.
