@@ -50,8 +50,8 @@ namespace FirmwareGenerator {
         /// Stored IDs are not normalised, so only ones already in four-digit uppercase form match.
         /// </summary>
         public bool IsValidSoftwareID(string softwareID) {
-            string raw = SoftwareIdFormat(softwareID);
-            return swidModelMapping.ContainsKey(raw);
+            string formattedId = SoftwareIdFormat(softwareID);
+            return swidModelMapping.ContainsKey(formattedId);
         }
 
         public string SoftwareID(string modelName) {
@@ -62,11 +62,11 @@ namespace FirmwareGenerator {
         }
 
         public string ModelName(string softwareID) {
-            string raw = SoftwareIdFormat(softwareID);
-            if(!swidModelMapping.ContainsKey(raw)) {
+            string formattedId = SoftwareIdFormat(softwareID);
+            if(!swidModelMapping.ContainsKey(formattedId)) {
                 return string.Empty;
             }
-            return swidModelMapping[raw];
+            return swidModelMapping[formattedId];
         }
 
         /// <summary>

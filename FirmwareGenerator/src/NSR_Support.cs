@@ -259,20 +259,20 @@ namespace FirmwareGenerator
                         // record. A prefix that is not hex makes int.Parse throw and ends in the
                         // unknown-problem message.
                         source.Read(buffer, 0, 8);
-                        string h1 = "";
-                        string h2 = "";
-                        h1 += (((char)buffer[0]).ToString());
-                        h1 += (((char)buffer[1]).ToString());
-                        h1 += (((char)buffer[2]).ToString());
-                        h1 += (((char)buffer[3]).ToString());
-                        h2 += (((char)buffer[4]).ToString());
-                        h2 += (((char)buffer[5]).ToString());
-                        h2 += (((char)buffer[6]).ToString());
-                        h2 += (((char)buffer[7]).ToString());
+                        string pidText = "";
+                        string ecText = "";
+                        pidText += (((char)buffer[0]).ToString());
+                        pidText += (((char)buffer[1]).ToString());
+                        pidText += (((char)buffer[2]).ToString());
+                        pidText += (((char)buffer[3]).ToString());
+                        ecText += (((char)buffer[4]).ToString());
+                        ecText += (((char)buffer[5]).ToString());
+                        ecText += (((char)buffer[6]).ToString());
+                        ecText += (((char)buffer[7]).ToString());
 
 
-                        int pidValue = int.Parse(h1, System.Globalization.NumberStyles.HexNumber);
-                        int ecValue = int.Parse(h2, System.Globalization.NumberStyles.HexNumber);
+                        int pidValue = int.Parse(pidText, System.Globalization.NumberStyles.HexNumber);
+                        int ecValue = int.Parse(ecText, System.Globalization.NumberStyles.HexNumber);
 
                         int size4Bytes = 4;
                         byte[] header = new byte[size4Bytes];  // We should have 4 header bytes

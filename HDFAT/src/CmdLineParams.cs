@@ -36,7 +36,7 @@ namespace HDFAT
         {
             // "/f=a.s37" splits into {"f", "a.s37"}. A value that itself holds '/' or '=' splits
             // into more parts and is rejected as unrecognized.
-            char[] trimChars = new[] { '/', '=' };
+            char[] splitChars = new[] { '/', '=' };
             ArrayList cmdLineOptions = new ArrayList();
 
             // Parse the Model Software(ID) Mapping file
@@ -60,7 +60,7 @@ namespace HDFAT
             // check.
             foreach (string argument in arguments)
             {
-                string[] opt = argument.Split(trimChars, StringSplitOptions.RemoveEmptyEntries);
+                string[] opt = argument.Split(splitChars, StringSplitOptions.RemoveEmptyEntries);
 
                 if (IsRecognizedOption(opt) == true)
                     cmdLineOptions.Add(opt);
@@ -274,12 +274,12 @@ namespace HDFAT
         /// </summary>
         bool HaveRequiredArgs(string[] args)
         {
-            char[] trimChars = new[] { '/', '=' };
+            char[] splitChars = new[] { '/', '=' };
 
             int count = 0;
             foreach (string argument in args)
             {
-                string[] tmp = argument.Split(trimChars, StringSplitOptions.RemoveEmptyEntries);
+                string[] tmp = argument.Split(splitChars, StringSplitOptions.RemoveEmptyEntries);
                 
                 switch (tmp.Length > 0 ? tmp[0].ToUpper() : string.Empty)
                 {
