@@ -799,7 +799,7 @@ namespace HDFAT
             // the same path finds nothing, which File.Delete ignores without throwing.
             File.Delete(transientFileName);
             Regex re;
-            int upper_index , lower_index ;
+            int startIndex , droppedLength ;
             // ext must be upper case with its dot. Anything other than ".TXT", .TEX included,
             // takes the second pattern.
             if (ext == ".TXT")
@@ -809,16 +809,16 @@ namespace HDFAT
                 re = new Regex(@"(?<ConfigItem>^[$]YF[0123456789ABCDEF]+;)", RegexOptions.Compiled);
                 // "$YF" is 3 characters and ";" is 1. For example, "$YF0A0B;" (8 characters) gives
                 // Substring(3, 4) = "0A0B".
-                upper_index = 3;
-                lower_index = 4;
+                startIndex = 3;
+                droppedLength = 4;
             }
             else
             {
                 re = new Regex(@"(?<ConfigItem>^0060[0123456789ABCDEF]+)", RegexOptions.Compiled);
                 // Drops the "0060" prefix and the final two hex digits. For example, "00600A0BFF"
                 // (10 characters) gives Substring(4, 4) = "0A0B".
-                upper_index = 4;
-                lower_index = 6;
+                startIndex = 4;
+                droppedLength = 6;
             }
 
             // Only the first matching line is used. With no match the result is the empty string.
@@ -828,7 +828,7 @@ namespace HDFAT
                 int matchLength = matched.Length;
                 if (matchLength > 0  )
                 {
-                    string configItem = matched.Substring(upper_index, matchLength-lower_index);
+                    string configItem = matched.Substring(startIndex, matchLength-droppedLength);
                     configData = ConfigurationNameConstruct(configItem, ext);
                     break;
                 }
